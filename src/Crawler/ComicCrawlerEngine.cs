@@ -71,7 +71,7 @@ namespace Lief.Crawler
                 foreach (ComicBookCache comicBookCache in comicCache)
                 {
                     if (config.PathToFolder.FullName != comicBookCache.Config.PathToFolder.FullName) continue;
-                    comics.AddRange(comicBookCache.Comics);
+                    comics.AddRange(comicBookCache.Comics ?? new List<Comic>()); // no details file yet means no comics
                     break;
                 }
                 if (comics == null)
@@ -170,7 +170,7 @@ namespace Lief.Crawler
 
             // A next link that points back at the current page, or only at "#" added to it, is
             // treated as the last page, which keeps the crawl from looping on one page.
-            if (config.CurrentURL == config.NextURL || Path.Combine(config.CurrentURL, "#") == config.NextURL)
+            if (config.CurrentURL == config.NextURL || config.CurrentURL + "#" == config.NextURL)
             {
                 if (!lastTime)
                 {
@@ -483,7 +483,7 @@ namespace Lief.Crawler
                     CQ tempHTML = config.CQHTML;
                     for (int anchorIndex = 0; anchorIndex < anchorObjects.Count(); anchorIndex++)
                     {
-                        config.CurrentURL = UrlJoinWithBaseConsideration(tempURL, anchorObjects[anchorIndex].GetAttribute("href"), config.CQHTML);
+                        config.CurrentURL = UrlJoinWithBaseConsideration(tempURL, anchorObjects[anchorIndex].GetAttribute("href"), tempHTML);
                         IOWrapper.OutputText($"{anchorIndex+1}) {config.CurrentURL}\n");
                         config.CQHTML = IOWrapper.GetCQ(config.CurrentURL, config.Cookies);
 
