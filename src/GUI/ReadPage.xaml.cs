@@ -110,7 +110,7 @@ namespace Lief.GUI
                     // Uses the per-collection delay of the page on screen. With no page shown,
                     // First() throws and the global default applies. A configured 0 also falls
                     // back to the default.
-                    ComicBookCache cache = AllComics.Where(c => c.Config.PathToFolder == (DirectoryInfo)ComicImageField.Tag).First();
+                    ComicBookCache cache = AllComics.Where(c => c.Config.PathToFolder.FullName == ((DirectoryInfo)ComicImageField.Tag).FullName).First();
                     CurrentScrollDelay = cache.Config.DefaultScrollDelay;
                 }
                 catch
@@ -1064,7 +1064,7 @@ namespace Lief.GUI
         {
             // Removes the comic from the collection on screen and from the pool at the current
             // index, and marks the collections to be re-saved when leaving the page.
-            AllComics.Where(c => c.Config.PathToFolder == (DirectoryInfo)ComicImageField.Tag).First().Comics.Remove(comic);
+            AllComics.Where(c => c.Config.PathToFolder.FullName == ((DirectoryInfo)ComicImageField.Tag).FullName).First().Comics.Remove(comic);
             ComicsPool.Remove(ComicsPool[CurrentComicIndex]);
             ComicsHaveBeenDeletedForMissingImages = true;
         }
@@ -1077,7 +1077,7 @@ namespace Lief.GUI
         {
             Comic comic = ComicsPool[CurrentComicIndex].Comic;
             // The folder is stored in the image Tag so other handlers can find the owning
-            // collection with a reference comparison on DirectoryInfo.
+            // collection by comparing the folders' full paths.
             ComicImageField.Tag = ComicsPool[CurrentComicIndex].DirectoryInfo;
             bool problem = false;
 
@@ -1114,7 +1114,7 @@ namespace Lief.GUI
 
             // First() throws if no cache owns the folder; each pool entry must come from a
             // collection in AllComics.
-            ComicBookCache cache = AllComics.Where(c => c.Config.PathToFolder == ComicsPool[CurrentComicIndex].DirectoryInfo).First();
+            ComicBookCache cache = AllComics.Where(c => c.Config.PathToFolder.FullName == ComicsPool[CurrentComicIndex].DirectoryInfo.FullName).First();
 
             ComicNameField.Text = string.Format("{0} - Page {1}", cache.Config.Name, comic.CardinalID.ToString());
             if (problem)
@@ -1277,7 +1277,7 @@ namespace Lief.GUI
         {
             if (ComicImageField.Tag != null)
             {
-                ComicBookCache cache = AllComics.Where(c => c.Config.PathToFolder == (DirectoryInfo)ComicImageField.Tag).First();
+                ComicBookCache cache = AllComics.Where(c => c.Config.PathToFolder.FullName == ((DirectoryInfo)ComicImageField.Tag).FullName).First();
 
                 // Unbinds when the collection asks to fill width by default, and marks it as
                 // default-unbound so zoom and offset use the unbound rules.

@@ -1413,7 +1413,7 @@ namespace Lief.GUI
                 string childFolderName = Path.GetFileName(folder);
                 // The relative path keeps the source layout under the new parent. For example,
                 // "src\vol1\ch2" with originalParent "src" becomes "newParent\vol1\ch2".
-                string relativePath = IOWrapper.GetRelativePath(Path.GetFullPath(folder), Path.GetFullPath(originalParent));
+                string relativePath = Path.GetFullPath(folder) == Path.GetFullPath(originalParent) ? "" : IOWrapper.GetRelativePath(Path.GetFullPath(folder), Path.GetFullPath(originalParent));
                 DirectoryInfo newFolder = new DirectoryInfo(Path.Combine(newParent, relativePath));
                 newFolder.Create();
                 ComicConfig temp = new ComicConfig();

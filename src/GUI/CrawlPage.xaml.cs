@@ -1,5 +1,3 @@
-#pragma warning disable 1591
-
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -15,37 +13,6 @@ namespace Lief.GUI {
     /// CrawlPage
     /// </summary>
     public partial class CrawlPage : System.Windows.Controls.Page, System.Windows.Markup.IComponentConnector {
-        
-        
-        #line 26 "..\..\..\Gui\CrawlPage.xaml"
-        internal System.Windows.Controls.ScrollViewer ConsoleScroller;
-        
-        #line default
-        #line hidden
-        
-        
-        #line 28 "..\..\..\Gui\CrawlPage.xaml"
-        internal System.Windows.Controls.TextBox OutputBox;
-        
-        #line default
-        #line hidden
-        
-        
-        #line 31 "..\..\..\Gui\CrawlPage.xaml"
-        internal System.Windows.Controls.TextBlock InfoDisplay;
-        
-        #line default
-        #line hidden
-        
-        
-        #line 35 "..\..\..\Gui\CrawlPage.xaml"
-        internal System.Windows.Controls.Button StopButton;
-        
-        #line default
-        #line hidden
-        
-        private bool _contentLoaded;
-        
         /// <summary>
         /// CrawlPage
         /// </summary>
@@ -141,54 +108,5 @@ namespace Lief.GUI {
                 Crawler.IOWrapper.OutputText(e.Message, false, false);
             }
         }
-        
-        /// <summary>
-        /// InitializeComponent
-        /// </summary>
-        [System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        public void InitializeComponent() {
-            if (_contentLoaded) {
-                return;
-            }
-            _contentLoaded = true;
-            System.Uri resourceLocater = new System.Uri("/Lief;component/gui/crawlpage.xaml", System.UriKind.Relative);
-            
-            #line 1 "..\..\..\Gui\CrawlPage.xaml"
-            System.Windows.Application.LoadComponent(this, resourceLocater);
-            
-            #line default
-            #line hidden
-        }
-        
-        [System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Never)]
-        void System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target) {
-            switch (connectionId)
-            {
-            case 1:
-            this.ConsoleScroller = ((System.Windows.Controls.ScrollViewer)(target));
-            return;
-            case 2:
-            this.OutputBox = ((System.Windows.Controls.TextBox)(target));
-            return;
-            case 3:
-            this.InfoDisplay = ((System.Windows.Controls.TextBlock)(target));
-            return;
-            case 4:
-            this.StopButton = ((System.Windows.Controls.Button)(target));
-            
-            #line 35 "..\..\..\Gui\CrawlPage.xaml"
-            this.StopButton.Click += new System.Windows.RoutedEventHandler(this.StopClicked);
-            
-            #line default
-            #line hidden
-            return;
-            }
-            this._contentLoaded = true;
-        }
     }
 }
-
-#pragma warning restore 1591
