@@ -11,8 +11,12 @@ namespace Lief
     /// </summary>
     public partial class App : Application
     {
+        // Kept so that turning Save User Config off is itself saved on exit.
+        private bool saveUserConfigAtStart;
+
         protected override void OnStartup(StartupEventArgs e)
         {
+            saveUserConfigAtStart = Settings.Default.SaveUserConfig;
             Properties["config_filename"] = "config.json";
             Properties["comic_details_filename"] = "comic_details.json";
             // Each comic in turn crawls one batch of ten images, which is saved before the next
@@ -27,7 +31,7 @@ namespace Lief
 
         protected override void OnExit(ExitEventArgs e)
         {
-            if (Settings.Default.SaveUserConfig)
+            if (Settings.Default.SaveUserConfig || saveUserConfigAtStart)
             {
                 Settings.Default.Save();
             }

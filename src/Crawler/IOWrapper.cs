@@ -384,10 +384,9 @@ namespace Lief.Crawler
                     {
                         string tempURL = urlsToReturn[j];
                         int index = tempURL.IndexOf('^');
-                        // Both range ends are inclusive. A start above the end never meets the
-                        // stop value, so int.Parse overflows and the whole pattern gives an empty
-                        // list.
-                        for (int num = int.Parse(range[0]); num != int.Parse(range[1]) + 1; num++)
+                        // Both range ends are inclusive. A start above the end adds nothing, so
+                        // the whole pattern gives an empty list.
+                        for (int num = int.Parse(range[0]); num <= int.Parse(range[1]); num++)
                         {
                             tempURLs.Add(tempURL.Remove(index, 1).Insert(index, num.ToString()));
                         }

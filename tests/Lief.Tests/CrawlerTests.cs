@@ -6,6 +6,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using CsQuery;
 using Lief.Crawler;
 using Newtonsoft.Json;
@@ -24,6 +25,9 @@ namespace Lief.Tests
             Assert.Equal(new[] { "a1b1", "a1b2", "a1b3", "a2b1", "a2b2", "a2b3" },
                 IOWrapper.GenerateListFromURLPattern("a^b^ x 1-2,1-3"));
             Assert.Empty(IOWrapper.GenerateListFromURLPattern("a^b^"));
+            // A backward range gives an empty list at once, not after running past int.MaxValue.
+            var backward = Task.Run(() => IOWrapper.GenerateListFromURLPattern("http://x/p^-^.html x 1-2,5-2"));
+            Assert.True(backward.Wait(10000) && backward.Result.Count == 0);
         }
 
         [Fact]
