@@ -281,7 +281,11 @@ namespace Lief.Crawler
                     {
                         using (Stream comicImageStream = wr.GetResponseStream())
                         {
-                            comicImageList.Add(new Bitmap(comicImageStream));
+                            // A Bitmap reads its stream for as long as it lives, so it gets a copy
+                            // that outlives the response.
+                            MemoryStream comicImageData = new MemoryStream();
+                            comicImageStream.CopyTo(comicImageData);
+                            comicImageList.Add(new Bitmap(comicImageData));
                             urlList.Add(comicImageURL);
                             picturesSelected.Add(i);
                         }
@@ -299,7 +303,8 @@ namespace Lief.Crawler
                 }
             }
 
-            if (config.JoinImages)
+            // With no part fetched there is nothing to join, and the page gives no comics.
+            if (config.JoinImages && comicImageList.Count != 0)
             {
                 // The joined image takes the first image's URL and node index, since urlList and
                 // picturesSelected still hold one entry per part.
@@ -594,11 +599,8 @@ namespace Lief.Crawler
                 }
 
                 // When the selector matches fewer elements than the image selector, the first
-                // match is used. The reset carries over to the selectors after it.
-                if (index >= selectedObjects.Length)
-                {
-                    index = 0;
-                }
+                // match is used, for this selector alone.
+                int selectedIndex = index < selectedObjects.Length ? index : 0;
 
                 ComicLevelSelector comicLevelSelector = new ComicLevelSelector();
                 // With no attribute named the element's text is taken, from the whole subtree only
@@ -611,11 +613,11 @@ namespace Lief.Crawler
                         string textValue;
                         if (configLevelSelector.IncludeChildren)
                         {
-                            textValue = WebUtility.HtmlDecode(selectedObjects[index].Cq().Text());
+                            textValue = WebUtility.HtmlDecode(selectedObjects[selectedIndex].Cq().Text());
                         }
                         else
                         {
-                            textValue = WebUtility.HtmlDecode(selectedObjects[index].InnerText);
+                            textValue = WebUtility.HtmlDecode(selectedObjects[selectedIndex].InnerText);
                         }
                         textValue = textValue.Replace("\n", " ").Trim();
                         while (textValue.Contains("  ")) // replace doubled or tripled spaces with only single spaces
@@ -634,7 +636,7 @@ namespace Lief.Crawler
                 {
                     try
                     {
-                        comicLevelSelector.Value = WebUtility.HtmlDecode(selectedObjects[index].GetAttribute(configLevelSelector.Attribute).Trim());
+                        comicLevelSelector.Value = WebUtility.HtmlDecode(selectedObjects[selectedIndex].GetAttribute(configLevelSelector.Attribute).Trim());
                         comic.ComicSelectors.Add(comicLevelSelector);
                     }
                     catch (Exception)

@@ -102,6 +102,23 @@ namespace Lief.Tests
         }
 
         [Fact]
+        public void JoinedPageWithEveryPartFilteredOutGivesNoPages()
+        {
+            var config = new ComicConfig
+            {
+                CQHTML = new CQ("<html><body><img src=\"/ad/1.png\"><img src=\"/ad/2.png\"></body></html>"),
+                CurrentURL = "http://a/page1.html",
+                ImageSelector = "img",
+                ImageAttribute = "src",
+                GetAllMatchingImages = true,
+                JoinImages = true,
+                StringsForbiddenInImageURL = new List<string> { "/ad/" },
+            };
+
+            Assert.Null(ComicCrawlerEngine.ProcessPageForComics(config));
+        }
+
+        [Fact]
         public void ImageIsSavedUnderItsIdWithTheUrlOrReplacementExtension()
         {
             string folder = ConfigTests.TempFolder();
