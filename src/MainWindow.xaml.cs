@@ -82,10 +82,11 @@ namespace Lief
             }
             else if (e.Key == Key.Escape)
             {
-                // Setting the flag first makes the toggle always leave full screen, so Escape
-                // never enters it.
-                IsFullScreen = true;
-                ToggleFullScreen();
+                // Escape only leaves full screen; it never enters it.
+                if (IsFullScreen)
+                {
+                    ToggleFullScreen();
+                }
             }
             else if (Keyboard.IsKeyDown(Key.RightCtrl) || Keyboard.IsKeyDown(Key.LeftCtrl))
             {

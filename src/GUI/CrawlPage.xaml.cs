@@ -23,6 +23,8 @@ namespace Lief.GUI {
             this.Loaded += new System.Windows.RoutedEventHandler((object sender, System.Windows.RoutedEventArgs e) => {
                 this.InfoDisplay.Text = "Updating...";
                 CrawlerTask = Task.Factory.StartNew(Crawl, CancelSource.Token);
+                // Tidied once, off the UI thread, however the crawl ends.
+                CrawlerTask.ContinueWith(t => TidyUp());
             });
             
             #line default
@@ -53,12 +55,18 @@ namespace Lief.GUI {
         /// Finish all updating tasks and set the shared completion flags
         /// </summary>
         private Task TidyUp() {
-            this.CrawlerTask.Wait();
+            try {
+                this.CrawlerTask.Wait();
+            } catch (AggregateException e) {
+                Crawler.IOWrapper.OutputText($"{e.InnerException.Message}\n");
+            }
             this.CancelSource.Dispose();
-            Application.Current.Properties["finished_tidying_update"] = true;
             Dispatcher.BeginInvoke(new Action(() => {
+                // Set on the UI thread with StopClicked detached, so a late STOP cannot clear it
+                Application.Current.Properties["finished_tidying_update"] = true;
                 this.StopButton.IsEnabled = true;
                 this.StopButton.Content = "BACK";
+                this.StopButton.Click -= StopClicked;
                 this.StopButton.Click += (o, e) => {
                     CrawlerTask.Dispose();
                     MainWindow.ChangeContent(this, new MainMenuPage());
@@ -81,7 +89,6 @@ namespace Lief.GUI {
             } catch (TaskCanceledException) { } catch (ObjectDisposedException) { }
 
             InfoDisplay.Text = "Stopping...";
-            CrawlerTask.ContinueWith(t => TidyUp());
         }
 
         /// <summary>
@@ -95,11 +102,9 @@ namespace Lief.GUI {
             cec.AutoUpdate(new DirectoryInfo(comicsPath), foldersToUpdate);
 
             Dispatcher.BeginInvoke(new Action(() => {
-                // Show that the update finished and change button to back button
+                // Show that the update finished; TidyUp changes the button to a back button once
+                // the task has ended, so BACK never disposes a running task
                 InfoDisplay.Text = "Finished";
-                StopButton.IsEnabled = true;
-                StopButton.Content = "BACK";
-                TidyUp();
             }));
 
             try {

@@ -198,10 +198,11 @@ namespace Lief.GUI
         private void HandsFreeTimeout(object state)
         {
             // Also a thread-pool callback. It turns the page only if the view is still at the
-            // bottom when the delay expires; if the user scrolled away, nothing happens.
+            // bottom when the delay expires; if the user scrolled away, or left the page and so
+            // disposed the timers, nothing happens.
             Dispatcher.BeginInvoke(new Action(() =>
             {
-                if (Scroller.VerticalOffset == Scroller.ScrollableHeight)
+                if (MainWindow.Content == this && Scroller.VerticalOffset == Scroller.ScrollableHeight)
                 {
                     // Calls with a null event args; HandleSpacePressed checks e before setting
                     // Handled.
@@ -270,8 +271,9 @@ namespace Lief.GUI
             Dispatcher.BeginInvoke(new Action(() =>
             {
                 // While a pan drag holds mouse capture, auto-scroll skips the tick so it does not
-                // fight the drag.
-                if (Scroller.IsMouseCaptureWithin)
+                // fight the drag. A tick queued before the page was left is skipped too, since
+                // the timers are disposed by then.
+                if (Scroller.IsMouseCaptureWithin || MainWindow.Content != this)
                 {
                     return;
                 }
@@ -1208,9 +1210,8 @@ namespace Lief.GUI
                     ShowTemporaryMessage("~ Last Page ~");
                 }
             }
-            // Favourite is enabled only when some navigation is possible, so a pool of exactly one
-            // page cannot be favourited.
-            if (PreviousButton.IsEnabled || NextButton.IsEnabled)
+            // Favourite is enabled whenever a page of the pool is shown.
+            if (CurrentComicIndex >= 0 && CurrentComicIndex < ComicsPool.Count)
             {
                 FavouriteButton.IsEnabled = true;
             }

@@ -55,17 +55,16 @@ namespace Lief.GUI
                     }
                     
             }
-            if(UpdateAll)
-                foreach (FrameworkElement fe in ExistingComicBooks.Children)
+            foreach (FrameworkElement fe in ExistingComicBooks.Children)
+            {
+                if(fe.GetType() == typeof(CheckBox))
                 {
-                    if(fe.GetType() == typeof(CheckBox))
-                    {
-                        if(fe.Visibility == Visibility.Collapsed)
-                            (fe as CheckBox).IsChecked = false;
-                        else
-                            (fe as CheckBox).IsChecked = true;
-                    }
+                    if(fe.Visibility == Visibility.Collapsed)
+                        (fe as CheckBox).IsChecked = false;
+                    else if(UpdateAll)
+                        (fe as CheckBox).IsChecked = true;
                 }
+            }
             // UpdateClicked ignores its arguments, so nulls are fine here.
             UpdateClicked(null, null);
         }

@@ -291,18 +291,17 @@ namespace Lief.GUI
         public Dictionary<string, string> FromCookieString(string cookieString)
         {
             Dictionary<string, string> dict = new Dictionary<string, string>();
-            // Values that themselves contain '=' split into three or more parts and are dropped. A
-            // repeated key makes Dictionary.Add throw ArgumentException. For example, "a=1;b"
-            // gives {a:"1", b:""}.
+            // Each pair splits at its first '=', so a value may itself contain '='. A repeated
+            // key keeps its last value. For example, "a=1;b;c=x=y" gives {a:"1", b:"", c:"x=y"}.
             foreach (string pair in cookieString.Split(';'))
             {
-                string[] key_value = pair.Split('=');
+                string[] key_value = pair.Split(new[] { '=' }, 2);
                 if (key_value.Length == 2)
                 {
-                    dict.Add(key_value[0], key_value[1]);
+                    dict[key_value[0]] = key_value[1];
                 } else if (key_value.Length == 1 && key_value[0] != "")
                 {
-                    dict.Add(key_value[0], "");
+                    dict[key_value[0]] = "";
                 }
             }
             return dict;
@@ -503,8 +502,7 @@ namespace Lief.GUI
                 ComicBookListInit();
             } catch (IOException exc)
             {
-                // The error names whatever is in the Name field, not the book that was cleared.
-                IOWrapper.OutputText($"Unable to update {ComicNameField.Text}: {exc.Message}", false, false);
+                IOWrapper.OutputText($"Unable to update {cache.Config.Name}: {exc.Message}", false, false);
             }
         }
 
@@ -1138,25 +1136,31 @@ namespace Lief.GUI
                         {
                             // Verbose output is turned off while crawling single pages, so a
                             // repair does not flood the output. The previous setting is put back
-                            // afterwards.
+                            // afterwards, even when the repair fails.
                             bool prevVerbosityState = Properties.Settings.Default.VerboseMode;
                             Properties.Settings.Default.VerboseMode = false;
-                            cache.Config.CurrentURL = comic.ComicURL;
-                            cache.Config.CQHTML = CQ.CreateFromUrl(cache.Config.CurrentURL);
-                            // CardinalTracker is set one below the page's number, so the crawler
-                            // gives the re-crawled page its original number.
-                            cache.Config.CardinalTracker = comic.CardinalID - 1;
-                            List<Comic> tempComic = ComicCrawlerEngine.ProcessPageForComics(cache.Config);
-                            // With joined images, the page is crawled again and only the first
-                            // comic it returns is saved as the replacement.
-                            IOWrapper.SaveImage(tempComic[0], cache.Config);
-                            tempComic[0].Image.Dispose();
-                            // The crawl state is cleared so the config does not keep pointing at
-                            // this page for later use.
-                            cache.Config.CurrentURL = null;
-                            cache.Config.CQHTML = null;
-                            cache.Config.CardinalTracker = null;
-                            Properties.Settings.Default.VerboseMode = prevVerbosityState;
+                            try
+                            {
+                                cache.Config.CurrentURL = comic.ComicURL;
+                                cache.Config.CQHTML = CQ.CreateFromUrl(cache.Config.CurrentURL);
+                                // CardinalTracker is set one below the page's number, so the crawler
+                                // gives the re-crawled page its original number.
+                                cache.Config.CardinalTracker = comic.CardinalID - 1;
+                                List<Comic> tempComic = ComicCrawlerEngine.ProcessPageForComics(cache.Config);
+                                // With joined images, the page is crawled again and only the first
+                                // comic it returns is saved as the replacement.
+                                IOWrapper.SaveImage(tempComic[0], cache.Config);
+                                tempComic[0].Image.Dispose();
+                            }
+                            finally
+                            {
+                                // The crawl state is cleared so the config does not keep pointing at
+                                // this page for later use.
+                                cache.Config.CurrentURL = null;
+                                cache.Config.CQHTML = null;
+                                cache.Config.CardinalTracker = null;
+                                Properties.Settings.Default.VerboseMode = prevVerbosityState;
+                            }
                         }
                         fixedComics.Add(comic);
                     } catch (Exception)
@@ -1225,9 +1229,14 @@ namespace Lief.GUI
             pleaseWaitWindow.Show();
             MainWindow.IsEnabled = false;
             string[] filenames = openFileDialog.FileNames;
-            // If ImportImages fails, the method returns with the wait window still open and the
-            // main window still disabled.
-            if (!ImportImages(comicName, filenames, targetFolder)) return;
+            // If ImportImages fails, the wait window says so and can be closed, which enables the
+            // main window again.
+            if (!ImportImages(comicName, filenames, targetFolder))
+            {
+                pleaseWaitWindow.InfoBox.Text = "Adding Images Aborted";
+                pleaseWaitWindow.CloseModalWindowButton.IsEnabled = true;
+                return;
+            }
 
             ComicBookListInit();
             pleaseWaitWindow.InfoBox.Text = "Images Added";
@@ -1259,12 +1268,9 @@ namespace Lief.GUI
                 string mainFolderName = Path.GetFileName(dialog.FileName);
                 DirectoryInfo parent = CreateNewFolderForImported(mainFolderName);
                 List<string> folders = Directory.GetDirectories(dialog.FileName, "*", SearchOption.AllDirectories).ToList();
-                // If the picked folder has no subfolders, the folder itself becomes the single
-                // comic book.
-                if (folders.Count == 0)
-                {
-                    folders.Add(dialog.FileName);
-                }
+                // The picked folder is a comic book too, and MakeComicBooksFromFolders skips it
+                // when it holds no files.
+                folders.Add(dialog.FileName);
                 MakeComicBooksFromFolders(folders, dialog.FileName, parent.FullName);
 
                 ComicBookListInit();
@@ -1543,9 +1549,9 @@ namespace Lief.GUI
                         File.Move(oldFileName, filename);
                         file[i] = filename;
                     }
-                    using (var archiveFile = new ArchiveFile(filename))
+                    try
                     {
-                        try
+                        using (var archiveFile = new ArchiveFile(filename))
                         {
                             // first confirm that the folder does not already exist
                             // and add new names if necessary
@@ -1602,12 +1608,10 @@ namespace Lief.GUI
                                 }
                             }
                         }
-                        catch (Exception exc)
-                        {
-                            fails.Add($"{Path.GetFileName(filename)} : {exc.Message}");
-                        }
-
-                        
+                    }
+                    catch (Exception exc)
+                    {
+                        fails.Add($"{Path.GetFileName(filename)} : {exc.Message}");
                     }
                     // Clears read-only or other attributes before deleting, since File.Delete
                     // throws on a read-only file. The archive is deleted even when extraction

@@ -58,6 +58,8 @@ namespace Lief.GUI {
           + "the project URLs (just click the header for each package to open in your "
           + "browser), but these are all available directly from NuGet if you're working "
           + "in Visual Studio.";
+        // Only the preamble stays from an earlier load, so the packages are not listed twice.
+        AboutStack.Children.RemoveRange(1, AboutStack.Children.Count - 1);
         AddPackageToAboutStack(AboutStack.Children,
           "CsQuery", "https://github.com/jamietre/CsQuery/",
           "James Treworgy\nAlthough CsQuery is capable of much, much more, it "
@@ -226,11 +228,14 @@ namespace Lief.GUI {
         (bool)SettingsSaveUserConfigField.IsChecked;
       var dir = SettingsComicsDirectoryField.Text;
       // For a missing folder, the user either creates it or falls back to "." (the working
-      // directory).
+      // directory), as when it cannot be created.
       if(!Directory.Exists(dir)) {
         if(IOWrapper.GetBooleanAnswer("The current comics directory is " +
           "set as " + dir + "\n" + "This folder does not exist. Create now?" +
-          "\n(Defaults to installation directory)")) { Directory.CreateDirectory(dir); }
+          "\n(Defaults to installation directory)")) {
+          try { Directory.CreateDirectory(dir); }
+          catch (Exception e) { IOWrapper.OutputText(
+            String.Format("Error creating \"{0}\": {1}", dir, e.Message)); dir = "."; } }
         else { dir = "."; }
       }
       Properties.Settings.Default.ComicsDirectory = dir;
