@@ -18,23 +18,13 @@ namespace Lief.GUI {
         /// </summary>
         public CrawlPage() {
             this.InitializeComponent();
-            
-            #line 21 "..\..\..\Gui\CrawlPage.xaml"
             this.Loaded += new System.Windows.RoutedEventHandler((object sender, System.Windows.RoutedEventArgs e) => {
                 this.InfoDisplay.Text = "Updating...";
                 CrawlerTask = Task.Factory.StartNew(Crawl, CancelSource.Token);
                 // Tidied once, off the UI thread, however the crawl ends.
                 CrawlerTask.ContinueWith(t => TidyUp());
             });
-            
-            #line default
-            #line hidden
-            
-            #line 46 "..\..\..\Gui\CrawlPage.xaml"
             Application.Current.Properties["output_object"] = this.OutputBox;
-            
-            #line default
-            #line hidden
         }
 
         /// <summary>
