@@ -38,12 +38,6 @@ namespace Lief.Crawler
             return false;
         }
 
-        int IComparable<Comic>.CompareTo(Comic other)
-        {
-            int compare = this.CardinalID.CompareTo(other.CardinalID);
-            return (compare == 0) ? this.Name.CompareTo(other.Name) : compare;
-        }
-
         public int CompareTo(Comic other)
         {
             int compare = this.CardinalID.CompareTo(other.CardinalID);

@@ -88,8 +88,6 @@ namespace Lief.Crawler
                 && (this.NextAnchorSelector != null)
                 && (this.ImageSelector != null)
                 && (this.ImageSelector != "")
-                && (this.ImageSelector != null)
-                && (this.ImageSelector != "")
                 && (this.StartURLList != null)
                 && (this.StartURLList.Count > 0)
             );

@@ -647,7 +647,6 @@ namespace Lief.GUI
                 if (o != ImageBorder && o != DetailsBorder)
                 {
                     o.Visibility = Visibility.Collapsed;
-                    o.Visibility = Visibility.Collapsed;
                 }
             }
             ShowOptionsButton.IsChecked = false;
@@ -662,7 +661,6 @@ namespace Lief.GUI
                 if (o != ImageBorder && o != DetailsBorder)
                 {
                     o.Opacity = 0;
-                    o.Visibility = Visibility.Visible;
                     o.Visibility = Visibility.Visible;
                     // Panels are made visible at opacity 0 and then faded in by the shared fade
                     // animation.
