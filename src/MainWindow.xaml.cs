@@ -7,7 +7,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Lief.Crawler;
 using Lief.GUI;
 
 namespace Lief
@@ -396,7 +395,7 @@ namespace Lief
                             // The handlers read the series from the sender's Tag, so a throwaway
                             // Button carries the last loaded series. This assumes LastLoaded's
                             // first child is tagged with a ComicBookCache.
-                            b.Tag = (ComicBookCache) ((FrameworkElement) manage.LastLoaded.Children[0]).Tag;
+                            b.Tag = ((FrameworkElement) manage.LastLoaded.Children[0]).Tag;
                             manage.SaveButtonClicked(b, null);
                         }
                         else
@@ -410,7 +409,7 @@ namespace Lief
                         if (manage.LastLoadedBorder.Visibility == Visibility.Visible)
                         {
                             Button b = new Button();
-                            b.Tag = (ComicBookCache) ((FrameworkElement) manage.LastLoaded.Children[0]).Tag;
+                            b.Tag = ((FrameworkElement) manage.LastLoaded.Children[0]).Tag;
                             manage.ClearReadButtonClicked(b, null);
                         }
                         e.Handled = true;
@@ -420,7 +419,7 @@ namespace Lief
                         if (manage.LastLoadedBorder.Visibility == Visibility.Visible)
                         {
                             Button b = new Button();
-                            b.Tag = (ComicBookCache) ((FrameworkElement) manage.LastLoaded.Children[0]).Tag;
+                            b.Tag = ((FrameworkElement) manage.LastLoaded.Children[0]).Tag;
                             manage.AddPagesClicked(b, null);
                         }
                         e.Handled = true;
@@ -430,7 +429,7 @@ namespace Lief
                         if (manage.LastLoadedBorder.Visibility == Visibility.Visible)
                         {
                             Button b = new Button();
-                            b.Tag = (ComicBookCache) ((FrameworkElement) manage.LastLoaded.Children[0]).Tag;
+                            b.Tag = ((FrameworkElement) manage.LastLoaded.Children[0]).Tag;
                             manage.FixMissingPagesClicked(b, null);
                         }
                         e.Handled = true;
@@ -440,7 +439,7 @@ namespace Lief
                         if (manage.LastLoadedBorder.Visibility == Visibility.Visible)
                         {
                             Button b = new Button();
-                            b.Tag = (ComicBookCache) ((FrameworkElement) manage.LastLoaded.Children[0]).Tag;
+                            b.Tag = ((FrameworkElement) manage.LastLoaded.Children[0]).Tag;
                             manage.DeleteButtonClicked(b, null);
                         }
                         e.Handled = true;

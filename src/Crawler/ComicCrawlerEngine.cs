@@ -225,9 +225,7 @@ namespace Lief.Crawler
             // single Comic when JoinImages is set. Returns null rather than an empty list when
             // nothing was saved.
             List<Comic> comics = new List<Comic>();
-            CQ comicImageNodes = null;
-
-            comicImageNodes = config.CQHTML.Select(config.ImageSelector);
+            CQ comicImageNodes = config.CQHTML.Select(config.ImageSelector);
 
             // Any selector match counts here; the forbidden and required URL strings are applied
             // later, per image.

@@ -1471,7 +1471,7 @@ namespace Lief.GUI
                 if (o.Tag != null && o.Tag.GetType() == typeof(Crawler.ComicBookCache))
                 {
                     ComicBookCache cache = (Crawler.ComicBookCache)o.Tag;
-                    if (cache.Config.RelativePathToFolder.ToLower().Contains(narrowing_word) || cache.Config.Name.ToString().ToLower().Contains(narrowing_word))
+                    if (cache.Config.RelativePathToFolder.ToLower().Contains(narrowing_word) || cache.Config.Name.ToLower().Contains(narrowing_word))
                     {
                         o.Visibility = Visibility.Visible;
                     }

@@ -249,7 +249,7 @@ namespace Lief.GUI
                 if (o.Tag == null || o.Tag.GetType() != typeof(ComicBookCache)) continue;
                 
                 ComicBookCache E = (ComicBookCache) o.Tag;
-                if (E.Config.RelativePathToFolder.ToLower().Contains(NarrowString) || E.Config.Name.ToString().ToLower().Contains(NarrowString))
+                if (E.Config.RelativePathToFolder.ToLower().Contains(NarrowString) || E.Config.Name.ToLower().Contains(NarrowString))
                     o.Visibility = Visibility.Visible;
                 else 
                     o.Visibility = Visibility.Collapsed;

@@ -625,7 +625,7 @@ namespace Lief.GUI
                 if (elem.Tag != null && elem.Tag.GetType() == typeof(ComicBookCache))
                 {
                     ComicBookCache cache = (ComicBookCache)elem.Tag;
-                    bool found = cache.Config.RelativePathToFolder.ToLower().Contains(criteria) || cache.Config.Name.ToString().ToLower().Contains(criteria);
+                    bool found = cache.Config.RelativePathToFolder.ToLower().Contains(criteria) || cache.Config.Name.ToLower().Contains(criteria);
                     if (found)
                     {
                         elem.Visibility = Visibility.Visible;
@@ -653,10 +653,9 @@ namespace Lief.GUI
             try
             {
                 config.SaveConfigToFile(configFile, false);
-                string newConfigFile = Path.Combine(cache.Config.PathToFolder.FullName, (string)Application.Current.Properties["config_filename"]);
                 // The saved file is read back, so the cached config matches exactly what was
                 // written to disk.
-                cache.Config = ComicConfig.LoadConfigFromFile(newConfigFile, true);
+                cache.Config = ComicConfig.LoadConfigFromFile(configFile, true);
 
             } catch (IOException exc)
             {
@@ -721,7 +720,7 @@ namespace Lief.GUI
         public void DeleteButtonClicked(object sender, RoutedEventArgs e)
         {
             DirectoryInfo path = ((ComicBookCache)((Button)sender).Tag).Config.PathToFolder;
-            if (!IOWrapper.GetBooleanAnswer($"Delete {path.ToString()} and all folders therein?")) return;
+            if (!IOWrapper.GetBooleanAnswer($"Delete {path} and all folders therein?")) return;
             try
             {
                 path.Delete(true);
@@ -1055,7 +1054,7 @@ namespace Lief.GUI
                 // The file is named after the zero-padded page number plus the original extension.
                 // For example, page 7 from "a.png" becomes "0007.png", so names sort in page order
                 // up to 9999.
-                temp.ImageFilename = Path.Combine(new string[] { temp.CardinalID.ToString("D4") }) + ext;
+                temp.ImageFilename = temp.CardinalID.ToString("D4") + ext;
                 try
                 {
                     File.Copy(imgFilename, Path.Combine(folderToDumpTo.FullName, temp.ImageFilename));

@@ -1,7 +1,6 @@
 using Lief.Crawler;
 using Microsoft.WindowsAPICodePack.Dialogs;
 using System;
-using System.CodeDom.Compiler;
 using System.Diagnostics;
 using System.IO;
 using System.Windows;
