@@ -202,16 +202,16 @@ namespace Lief.Crawler
         {
             // A <base href> in the page head overrides the page URL when resolving relative links,
             // as in a browser.
-            string base0;
+            string baseUrl;
             if (queryInfo.Select("head base").Count() != 0 && queryInfo.Select("head base")[0].HasAttribute("href"))
             {
-                base0 = queryInfo.Select("head base")[0].Attributes["href"];
+                baseUrl = queryInfo.Select("head base")[0].Attributes["href"];
             }
             else
             {
-                base0 = currentUrl;
+                baseUrl = currentUrl;
             }
-            return IOWrapper.URLJoin(base0, relativePath);
+            return IOWrapper.URLJoin(baseUrl, relativePath);
         }
 
         /// <summary>

@@ -55,14 +55,14 @@ namespace Lief.Crawler
         /// <summary>
         /// Function to join a base url with a relative url to make a full url
         /// </summary>
-        /// <param name="b">base url</param>
-        /// <param name="p">relative url to base</param>
+        /// <param name="baseUrl">base url</param>
+        /// <param name="relativeUrl">relative url to base</param>
         /// <returns>the full url</returns>
-        public static string URLJoin(string b, string p)
+        public static string URLJoin(string baseUrl, string relativeUrl)
         {
-            // Relative paths are resolved per System.Uri rules, so an absolute p replaces b
-            // completely.
-            return new Uri(new Uri(b), p).ToString();
+            // Relative paths are resolved per System.Uri rules, so an absolute relativeUrl
+            // replaces baseUrl completely.
+            return new Uri(new Uri(baseUrl), relativeUrl).ToString();
         }
 
         /// <summary>

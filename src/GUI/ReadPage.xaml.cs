@@ -569,7 +569,7 @@ namespace Lief.GUI
 
         public void HandleEnterPressed()
         {
-            bool really_checked = true;
+            bool none_checked = true;
             // If no visible collection is ticked, every visible one is ticked and hidden ones
             // unticked before loading, so Enter with a filtered list reads what matches.
             foreach (FrameworkElement o in ExistingComicBooks.Children)
@@ -578,12 +578,12 @@ namespace Lief.GUI
                 {
                     if (((CheckBox)o).IsChecked == true)
                     {
-                        really_checked = false;
+                        none_checked = false;
                         break;
                     }
                 }
             }
-            if (really_checked)
+            if (none_checked)
             {
                 foreach (FrameworkElement o in ExistingComicBooks.Children)
                 {
@@ -1018,7 +1018,7 @@ namespace Lief.GUI
 
         public TextBox MakeSelector(ComicLevelSelector selector, int i, ComicBookCache cache)
         {
-            TextBox x = new TextBox
+            TextBox selector_box = new TextBox
             {
                 Style = (Style)Application.Current.Resources["DetailsStyle"],
                 Text = selector.Value
@@ -1041,23 +1041,23 @@ namespace Lief.GUI
                 box.Unchecked += (object o, RoutedEventArgs e) => { cache.CustomSelectorsVisibilityBitset[i] = false; };
             }
 
-            Binding binding = new Binding
+            Binding enabled_binding = new Binding
             {
                 Source = AnyCheck,
                 Path = new PropertyPath("IsChecked")
             };
-            BindingOperations.SetBinding(box, IsEnabledProperty, binding);
+            BindingOperations.SetBinding(box, IsEnabledProperty, enabled_binding);
             DetailCheckBoxesPanel.Children.Add(box);
 
-            Binding binding1 = new Binding
+            Binding visibility_binding = new Binding
             {
                 Source = box,
                 Path = new PropertyPath("IsChecked"),
                 Converter = new BooleanToVisibilityConverter()
             };
-            BindingOperations.SetBinding(x, Control.VisibilityProperty, binding1);
+            BindingOperations.SetBinding(selector_box, Control.VisibilityProperty, visibility_binding);
 
-            return x;
+            return selector_box;
         }
 
         private void RemoveComic(Comic comic)

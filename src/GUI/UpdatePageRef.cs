@@ -259,13 +259,13 @@ namespace Lief.GUI
         public void CheckBoxHasChanged(object sender, RoutedEventArgs e)
         {
             List<CheckBox> Ticked = GetCheckBoxes();
-            // With onlyIfChecked false this list holds every checkbox, so the name is misleading.
-            // The count equality below means every box is ticked.
-            List<CheckBox> Unticked = GetCheckBoxes(false);
+            // With onlyIfChecked false this list holds every checkbox, so the count equality below
+            // means every box is ticked.
+            List<CheckBox> AllBoxes = GetCheckBoxes(false);
             
             // No checkboxes means no valid comics at all, so both the update and select buttons
             // are disabled.
-            if (Unticked.Count == 0)
+            if (AllBoxes.Count == 0)
             {
                 UpdateButton.IsEnabled = false;
                 SelectButton.IsEnabled = false;
@@ -275,7 +275,7 @@ namespace Lief.GUI
                 return;
             }
             
-            if (Ticked.Count == Unticked.Count)
+            if (Ticked.Count == AllBoxes.Count)
             {
                 // While a prior update is still tidying, these branches fall through and leave the
                 // button disabled. The waiting message also stays in place until
@@ -309,11 +309,11 @@ namespace Lief.GUI
         public void UpdateClicked(object sender, RoutedEventArgs e)
         {
             List<CheckBox> Ticked = GetCheckBoxes();
-            List<CheckBox> Unticked = GetCheckBoxes(false);
+            List<CheckBox> AllBoxes = GetCheckBoxes(false);
 
             // When everything is ticked, "comics_to_update" is set to null rather than to a full
             // list, which lets CrawlPage treat it as update all.
-            if (Ticked.Count == Unticked.Count)
+            if (Ticked.Count == AllBoxes.Count)
             {
                 Application.Current.Properties["comics_to_update"] = null;
                 MainWindow.ChangeContent(this, new CrawlPage());

@@ -909,11 +909,11 @@ namespace Lief.GUI
             // last row, so an empty leading or trailing row is dropped silently.
             foreach (var grid in ComicUserSelectorsField.Children)
             {
-                ConfigLevelSelector temp = new ConfigLevelSelector((Grid)grid);
-                if (temp.Valid) {
-                    config.UserSelectors.Add(temp);
+                ConfigLevelSelector selector = new ConfigLevelSelector((Grid)grid);
+                if (selector.Valid) {
+                    config.UserSelectors.Add(selector);
                     selectorCounter++;
-                } else if (temp.Attribute != "" || (selectorCounter != 1 && selectorCounter != ComicUserSelectorsField.Children.Count))
+                } else if (selector.Attribute != "" || (selectorCounter != 1 && selectorCounter != ComicUserSelectorsField.Children.Count))
                 {
                     IOWrapper.OutputText($"Selecter #{selectorCounter} skipped (refer to documentation)", false, false);
                 }
@@ -1044,20 +1044,20 @@ namespace Lief.GUI
                 // Config and detail JSON files that sit among the images are never imported as
                 // pages.
                 if (imgFilename.EndsWith(".json", StringComparison.OrdinalIgnoreCase)) continue;
-                Comic temp = new Comic();
-                temp.Name = comicName;
-                temp.CardinalID = counter++;
-                temp.HasBeenRead = false;
-                temp.ComicURL = "";
-                temp.ComicSelectors = new List<ComicLevelSelector>();
+                Comic comic = new Comic();
+                comic.Name = comicName;
+                comic.CardinalID = counter++;
+                comic.HasBeenRead = false;
+                comic.ComicURL = "";
+                comic.ComicSelectors = new List<ComicLevelSelector>();
                 string ext = Path.GetExtension(imgFilename);
                 // The file is named after the zero-padded page number plus the original extension.
                 // For example, page 7 from "a.png" becomes "0007.png", so names sort in page order
                 // up to 9999.
-                temp.ImageFilename = temp.CardinalID.ToString("D4") + ext;
+                comic.ImageFilename = comic.CardinalID.ToString("D4") + ext;
                 try
                 {
-                    File.Copy(imgFilename, Path.Combine(folderToDumpTo.FullName, temp.ImageFilename));
+                    File.Copy(imgFilename, Path.Combine(folderToDumpTo.FullName, comic.ImageFilename));
                 } 
                 catch (IOException exc)
                 {
@@ -1067,7 +1067,7 @@ namespace Lief.GUI
                     // details JSON, because Dump runs only after the loop.
                     return false;
                 }
-                comicInfo.Add(temp);
+                comicInfo.Add(comic);
             }
             // The whole list is written once, after all copies, so the JSON lists only pages whose
             // copy succeeded.
@@ -1145,11 +1145,11 @@ namespace Lief.GUI
                                 // CardinalTracker is set one below the page's number, so the crawler
                                 // gives the re-crawled page its original number.
                                 cache.Config.CardinalTracker = comic.CardinalID - 1;
-                                List<Comic> tempComic = ComicCrawlerEngine.ProcessPageForComics(cache.Config);
+                                List<Comic> recrawledComics = ComicCrawlerEngine.ProcessPageForComics(cache.Config);
                                 // With joined images, the page is crawled again and only the first
                                 // comic it returns is saved as the replacement.
-                                IOWrapper.SaveImage(tempComic[0], cache.Config);
-                                tempComic[0].Image.Dispose();
+                                IOWrapper.SaveImage(recrawledComics[0], cache.Config);
+                                recrawledComics[0].Image.Dispose();
                             }
                             finally
                             {
@@ -1421,11 +1421,11 @@ namespace Lief.GUI
                 string relativePath = Path.GetFullPath(folder) == Path.GetFullPath(originalParent) ? "" : IOWrapper.GetRelativePath(Path.GetFullPath(folder), Path.GetFullPath(originalParent));
                 DirectoryInfo newFolder = new DirectoryInfo(Path.Combine(newParent, relativePath));
                 newFolder.Create();
-                ComicConfig temp = new ComicConfig();
-                temp.Name = childFolderName;
+                ComicConfig config = new ComicConfig();
+                config.Name = childFolderName;
                 try
                 {
-                    temp.SaveConfigToFile(Path.Combine(newFolder.FullName, (string)Application.Current.Properties["config_filename"]), true);
+                    config.SaveConfigToFile(Path.Combine(newFolder.FullName, (string)Application.Current.Properties["config_filename"]), true);
                 } catch (IOException exc)
                 {
                     IOWrapper.OutputText($"Failed to save config file: {exc.Message}", false, false);
@@ -1523,14 +1523,14 @@ namespace Lief.GUI
             List<string> fails = new List<string>();
             // This is false only for the first pass over the archives the user picked. Those are
             // extracted next to themselves, in the folder made for them by ImportArchivesClicked.
-            bool firstRecursiveOp = false;
+            bool extractingNestedArchives = false;
             // repeat on any new archives that have come up until none are left
-            List<string> file = Directory.EnumerateFiles(parentFolder, "*.*", SearchOption.AllDirectories).Where(EndsWithSupportedArchiveExtension).ToList();
-            while (file != null && file.Count() != 0)
+            List<string> archives = Directory.EnumerateFiles(parentFolder, "*.*", SearchOption.AllDirectories).Where(EndsWithSupportedArchiveExtension).ToList();
+            while (archives != null && archives.Count() != 0)
             {
-                for (int i = 0; i < file.Count(); i++)
+                for (int i = 0; i < archives.Count(); i++)
                 {
-                    string filename = file[i];
+                    string filename = archives[i];
                     // The .cbr and .cbz files are renamed to .rar and .zip before opening. The new
                     // name is written back into the list, so the delete below removes the renamed
                     // file rather than the old path, which no longer exists.
@@ -1539,14 +1539,14 @@ namespace Lief.GUI
                         string oldFileName = filename;
                         filename = Path.ChangeExtension(filename, "rar");
                         File.Move(oldFileName, filename);
-                        file[i] = filename;
+                        archives[i] = filename;
                     }
                     if (Path.GetExtension(filename).ToLower() == ".cbz")
                     {
                         string oldFileName = filename;
                         filename = Path.ChangeExtension(filename, "zip");
                         File.Move(oldFileName, filename);
-                        file[i] = filename;
+                        archives[i] = filename;
                     }
                     try
                     {
@@ -1563,7 +1563,7 @@ namespace Lief.GUI
                                     // if it's not the first run, this folder is also an archive
                                     // and when extracted, it will create its own subfolder. Thus, we need to
                                     // stick this newly-opened archive into its own subfolder to keep the archives separated out.
-                                    if (firstRecursiveOp)
+                                    if (extractingNestedArchives)
                                     {
                                         path = CombineWithinFolder(Path.Combine(Directory.GetParent(filename).FullName, Path.GetFileNameWithoutExtension(filename)), entry.FileName);
                                     }
@@ -1592,7 +1592,7 @@ namespace Lief.GUI
                                     // if it's not the first run, this folder is also an archive
                                     // and when extracted, it will create its own subfolder. Thus, we need to
                                     // stick this newly-opened archive into its own subfolder to keep the archives separated out.
-                                    if (firstRecursiveOp)
+                                    if (extractingNestedArchives)
                                     {
                                         path = CombineWithinFolder(Path.Combine(Directory.GetParent(filename).FullName, Path.GetFileNameWithoutExtension(filename)), entry.FileName);
                                     }
@@ -1622,11 +1622,11 @@ namespace Lief.GUI
                 // Re-scans the whole tree so that archives nested inside the archives just
                 // extracted are found. The loop ends only when a scan finds no file with a
                 // supported extension.
-                file = Directory.EnumerateFiles(parentFolder, "*.*", SearchOption.AllDirectories).Where(EndsWithSupportedArchiveExtension).ToList();
+                archives = Directory.EnumerateFiles(parentFolder, "*.*", SearchOption.AllDirectories).Where(EndsWithSupportedArchiveExtension).ToList();
                 // From the second pass on, every archive found was itself unpacked from an
                 // archive. Its entries go into a subfolder named after it, so sibling nested
                 // archives cannot mix their pages.
-                firstRecursiveOp = true;
+                extractingNestedArchives = true;
             }
             return fails;
         }

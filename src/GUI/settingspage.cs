@@ -246,10 +246,10 @@ namespace Lief.GUI {
         String.Format("Error parsing \"{0}\": {1}",
         SettingsFadeInTimeField.Text,e.Message)); }
       try {
-        var l =int.Parse(SettingsCrawlLimitField.Text);
+        var limit =int.Parse(SettingsCrawlLimitField.Text);
         // A negative limit means no limit. For example, -1 is stored as int.MaxValue.
-        if(l<0) l = int.MaxValue;
-        Properties.Settings.Default.CrawlFailureLimit = l; }
+        if(limit<0) limit = int.MaxValue;
+        Properties.Settings.Default.CrawlFailureLimit = limit; }
       catch (Exception e) { IOWrapper.OutputText(
         String.Format("Error parsing \"{0}\": {1}",
         SettingsCrawlLimitField.Text, e.Message)); }
