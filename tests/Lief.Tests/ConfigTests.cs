@@ -10,7 +10,7 @@ using Xunit;
 namespace Lief.Tests
 {
     /// <summary>
-    /// The config file and page-details file that the Manage and Update jobs read and write.
+    /// The config file and page-details file that the Manage and Update pages read and write.
     /// </summary>
     public class ConfigTests
     {

@@ -15,7 +15,7 @@ using Xunit;
 namespace Lief.Tests
 {
     /// <summary>
-    /// The rules the Update job's crawl rests on.
+    /// The rules the Update page's crawl rests on.
     /// </summary>
     public class CrawlerTests
     {

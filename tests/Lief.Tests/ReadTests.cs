@@ -5,7 +5,7 @@ using Xunit;
 namespace Lief.Tests
 {
     /// <summary>
-    /// The order and counts that the Read job shows.
+    /// The order and counts that the Read page shows.
     /// </summary>
     public class ReadTests
     {
