@@ -35,9 +35,9 @@ namespace Lief.GUI
         public ManagePage()
         {
             InitializeComponent();
-            // The loaded comic is cleared on entry to this page, so stale output from another page
-            // is not used.
-            Application.Current.Properties["output_object"] = null; // currently loaded comic
+            // The crawl console is cleared on entry to this page, so output goes to message boxes
+            // rather than to a console left from another page.
+            Application.Current.Properties["output_object"] = null;
             BuildAndAddFirstUserSelector();
             Loaded += delegate
             {
