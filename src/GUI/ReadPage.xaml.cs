@@ -110,7 +110,7 @@ namespace Lief.GUI
                     // Uses the per-collection delay of the page on screen. With no page shown,
                     // First() throws and the global default applies. A configured 0 also falls
                     // back to the default.
-                    ComicBookCache cache = AllComics.Where(c => c.Config.PathToFolder.FullName == ((DirectoryInfo)ComicImageField.Tag).FullName).First();
+                    ComicBookCache cache = CacheForFolder((DirectoryInfo)ComicImageField.Tag);
                     CurrentScrollDelay = cache.Config.DefaultScrollDelay;
                 }
                 catch
@@ -1060,11 +1060,19 @@ namespace Lief.GUI
             return selector_box;
         }
 
+        /// <summary>
+        /// The collection whose folder has the same full path. First() throws if none has.
+        /// </summary>
+        private ComicBookCache CacheForFolder(DirectoryInfo folder)
+        {
+            return AllComics.Where(c => c.Config.PathToFolder.FullName == folder.FullName).First();
+        }
+
         private void RemoveComic(Comic comic)
         {
             // Removes the comic from the collection on screen and from the pool at the current
             // index, and marks the collections to be re-saved when leaving the page.
-            AllComics.Where(c => c.Config.PathToFolder.FullName == ((DirectoryInfo)ComicImageField.Tag).FullName).First().Comics.Remove(comic);
+            CacheForFolder((DirectoryInfo)ComicImageField.Tag).Comics.Remove(comic);
             ComicsPool.Remove(ComicsPool[CurrentComicIndex]);
             ComicsHaveBeenDeletedForMissingImages = true;
         }
@@ -1114,7 +1122,7 @@ namespace Lief.GUI
 
             // First() throws if no cache owns the folder; each pool entry must come from a
             // collection in AllComics.
-            ComicBookCache cache = AllComics.Where(c => c.Config.PathToFolder.FullName == ComicsPool[CurrentComicIndex].DirectoryInfo.FullName).First();
+            ComicBookCache cache = CacheForFolder(ComicsPool[CurrentComicIndex].DirectoryInfo);
 
             ComicNameField.Text = string.Format("{0} - Page {1}", cache.Config.Name, comic.CardinalID.ToString());
             if (problem)
@@ -1276,7 +1284,7 @@ namespace Lief.GUI
         {
             if (ComicImageField.Tag != null)
             {
-                ComicBookCache cache = AllComics.Where(c => c.Config.PathToFolder.FullName == ((DirectoryInfo)ComicImageField.Tag).FullName).First();
+                ComicBookCache cache = CacheForFolder((DirectoryInfo)ComicImageField.Tag);
 
                 // Unbinds when the collection asks to fill width by default, and marks it as
                 // default-unbound so zoom and offset use the unbound rules.
