@@ -1417,8 +1417,11 @@ namespace Lief.GUI
             {
                 string childFolderName = Path.GetFileName(folder);
                 // The relative path keeps the source layout under the new parent. For example,
-                // "src\vol1\ch2" with originalParent "src" becomes "newParent\vol1\ch2".
-                string relativePath = Path.GetFullPath(folder) == Path.GetFullPath(originalParent) ? "" : IOWrapper.GetRelativePath(Path.GetFullPath(folder), Path.GetFullPath(originalParent));
+                // "src\vol1\ch2" with originalParent "src" becomes "newParent\vol1\ch2", and "src"
+                // itself becomes "newParent".
+                string folderPath = Path.GetFullPath(folder);
+                string originalParentPath = Path.GetFullPath(originalParent);
+                string relativePath = folderPath == originalParentPath ? "" : IOWrapper.GetRelativePath(folderPath, originalParentPath);
                 DirectoryInfo newFolder = new DirectoryInfo(Path.Combine(newParent, relativePath));
                 newFolder.Create();
                 ComicConfig config = new ComicConfig();
